@@ -950,7 +950,7 @@ public partial class EditorCanvas
                 그림도구.DrawRectangle(null, 안전선, 안전);
             }
         }
-        var host = new VisualHost();
+        var host = new Dialogs.미리보기호스트틀();
         host.추가(그림);
         return host;
     }
@@ -1005,7 +1005,7 @@ public partial class EditorCanvas
                 }
             }
         }
-        var host = new VisualHost();
+        var host = new Dialogs.미리보기호스트틀();
         host.추가(그림);
         return host;
     }
