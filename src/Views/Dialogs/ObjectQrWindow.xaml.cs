@@ -166,6 +166,7 @@ public partial class ObjectQrWindow : Window
         _원본.이메일 = _사본.이메일;
         _원본.회사 = _사본.회사;
         _원본.색 = _사본.색;
+        _원본.종류별내용 = _사본.종류별내용;
         DialogResult = true;
     }
 
