@@ -705,7 +705,7 @@ public partial class DataConnectWindow : Window
         if (몫 is null) { 넘침안내.Text = ""; return; }
         var 글 = 첫줄값(몫.필드명);
         var 크기 = 글재기(몫, 글);
-        var 라벨 = _규격?.라벨;
+        var 라벨 = _규격 is null ? null : 작업라벨;
         var 라벨밖 = 라벨 is not null &&
             (몫.위치X < -0.01 || 몫.위치Y < -0.01 || 몫.위치X + 몫.너비 > 라벨.너비 + 0.01 || 몫.위치Y + 몫.높이 > 라벨.높이 + 0.01);
         넘침안내.Text = 라벨밖 ? "상자가 라벨 칸 밖으로 나갔습니다 — 밖으로 나간 부분은 인쇄되지 않습니다."
@@ -948,7 +948,7 @@ public partial class DataConnectWindow : Window
     /// <summary>글상자 테두리 — 고른 것/넘치는 것/라벨 밖으로 나간 것을 눈에 띄게</summary>
     private void 테두리갱신()
     {
-        var 라벨 = _규격?.라벨;
+        var 라벨 = _규격 is null ? null : 작업라벨;
         foreach (var (서, 상자) in _상자)
         {
             var 고른 = ReferenceEquals(서, _고른서식);
