@@ -119,7 +119,7 @@ public partial class MainWindow : Window
     private 출력문맥 미리보기문맥()
     {
         // A sheet outside the print range is shown as it would print with every sheet printed.
-        출력장 장 = 출력페이지.장목록(_프로젝트).FirstOrDefault(쪽 => 쪽.시트인덱스 == _시트인덱스)
+        출력장 장 = 출력페이지.장목록(_프로젝트, _배치.총칸수).FirstOrDefault(쪽 => 쪽.시트인덱스 == _시트인덱스)
             ?? new 출력장(_시트인덱스, 1, _시트인덱스 * _배치.총칸수);
         var 행들 = DataService.출력할행들(_프로젝트.데이터);
         int 오프셋 = _셀번호 - 장.시작칸;
