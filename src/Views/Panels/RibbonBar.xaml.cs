@@ -107,9 +107,22 @@ public partial class RibbonBar : UserControl
     /// <summary>용지 방향 글을 가로/세로로 바꾼다.</summary>
     public void 용지방향반영(bool 눕힘) => 용지방향글.Text = 눕힘 ? "용지방향 · 가로" : "용지방향 · 세로";
 
+    /// <summary>선택이 있어야 하는 홈 탭 명령을 선택 수에 맞춰 켜고 끈다. 간격 맞추기는 셋 이상일 때.</summary>
     public void 선택상태반영(int 선택개수)
     {
+        foreach (var 단추 in 선택명령단추(RibbonHome))
+            단추.IsEnabled = 단추.Tag is "가로간격" or "세로간격" ? 선택개수 >= 3 : 선택개수 > 0;
     }
+
+    private static readonly HashSet<string> _선택명령 = new()
+    {
+        "잘라내기", "복사", "삭제", "맨앞으로", "앞으로", "뒤로", "맨뒤로", "왼쪽맞춤", "가운데맞춤", "오른쪽맞춤",
+        "위맞춤", "중간맞춤", "아래맞춤", "가로간격", "세로간격", "회전", "좌우뒤집기", "상하뒤집기", "잠금",
+    };
+
+    private static IEnumerable<Button> 선택명령단추(DependencyObject 부모) =>
+        LogicalTreeHelper.GetChildren(부모).OfType<DependencyObject>().SelectMany(자식 =>
+            자식 is Button { Tag: string 명령 } 단추 && _선택명령.Contains(명령) ? new[] { 단추 } : 선택명령단추(자식));
 
     public void 서식반영(LabelObject? 개체) => 서식반영(개체 == null ? System.Array.Empty<LabelObject>() : new[] { 개체 });
 
