@@ -118,9 +118,7 @@ public partial class MainWindow : Window
     /// <summary>인쇄할 때 렌더러가 이 칸에 주는 것과 같은 문맥(자료 행·일련번호 순번).</summary>
     private 출력문맥 미리보기문맥()
     {
-        // A sheet outside the print range is shown as it would print with every sheet printed.
-        출력장 장 = 출력페이지.장목록(_프로젝트, _배치.총칸수).FirstOrDefault(쪽 => 쪽.시트인덱스 == _시트인덱스)
-            ?? new 출력장(_시트인덱스, 1, _시트인덱스 * _배치.총칸수);
+        출력장 장 = 출력페이지.시트의장(_프로젝트, _배치.총칸수, _시트인덱스);
         var 행들 = DataService.출력할행들(_프로젝트.데이터);
         int 오프셋 = _셀번호 - 장.시작칸;
         int 순번 = 장.장시작순번 + 오프셋;

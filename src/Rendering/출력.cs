@@ -66,9 +66,7 @@ public static class 출력
     public static void 이미지내보내기(LabelProject 프로젝트, int 시트인덱스, Window 주인)
     {
         var 배치 = LayoutEngine.계산(프로젝트.용지규격);
-        // 인쇄 범위에 든 시트면 인쇄될 때와 같은 시작칸·순번으로, 아니면 1번 칸부터 그린다.
-        var 장 = 출력페이지.장목록(프로젝트, 배치.총칸수).Find(장 => 장.시트인덱스 == 시트인덱스)
-            ?? new 출력장(시트인덱스, 1, 0);
+        var 장 = 출력페이지.시트의장(프로젝트, 배치.총칸수, 시트인덱스);
         var 대화 = new SaveFileDialog
         {
             Title = "이미지로 내보내기", Filter = "PNG 그림|*.png",
