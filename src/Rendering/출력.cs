@@ -89,7 +89,8 @@ public static class 출력
     }
 
     /// <summary>
-    /// mm로 그린 한 장을 용지 크기의 DIP 장면으로 — 흰 바탕에 보정값(mm)만큼 옮겨 그리고 용지 밖은 자른다.
+    /// mm로 그린 한 장을 용지 크기의 DIP 장면으로 — 흰 바탕에 보정값(mm)과 규격 자체의 보정값을 더한 만큼
+    /// 옮겨 그리고 용지 밖은 자른다.
     /// </summary>
     public static DrawingVisual 용지장면(PaperSpec 규격, Visual mm그림, double 보정X, double 보정Y)
     {
@@ -99,20 +100,20 @@ public static class 출력
         using var 그리기 = 장면.RenderOpen();
         그리기.DrawRectangle(Brushes.White, null, 영역);
         그리기.PushClip(new RectangleGeometry(영역));
-        그리기.PushTransform(new MatrixTransform(배율, 0, 0, 배율, 보정X * 배율, 보정Y * 배율));
+        그리기.PushTransform(new MatrixTransform(배율, 0, 0, 배율,
+            (보정X + 규격.인쇄.보정.X) * 배율, (보정Y + 규격.인쇄.보정.Y) * 배율));
         그리기.DrawDrawing(VisualTreeHelper.GetDrawing(mm그림));
         그리기.Pop();
         그리기.Pop();
         return 장면;
     }
 
-    /// <summary>출력할 한 장 — 프로젝트 보정값에 용지 규격의 보정값을 더해 옮긴다.</summary>
+    /// <summary>출력할 한 장 — 프로젝트 보정값만큼 옮긴다.</summary>
     private static DrawingVisual 장면(LabelProject 프로젝트, 배치결과 배치, 출력장 장) =>
         용지장면(프로젝트.용지규격,
             SheetRenderer.시트그리기(프로젝트, 프로젝트.시트목록[장.시트인덱스], 배치.셀목록, 장.시작칸, false,
                 장.시트인덱스, new 일련번호기준(장.시트인덱스), 장.장시작순번),
-            프로젝트.인쇄.보정오프셋X + 프로젝트.용지규격.인쇄.보정.X,
-            프로젝트.인쇄.보정오프셋Y + 프로젝트.용지규격.인쇄.보정.Y);
+            프로젝트.인쇄.보정오프셋X, 프로젝트.인쇄.보정오프셋Y);
 
     /// <summary>인쇄 설정대로 출력할 장들. 한 장도 없으면 알리고 null.</summary>
     private static List<DrawingVisual>? 장면목록(LabelProject 프로젝트, Window 주인)

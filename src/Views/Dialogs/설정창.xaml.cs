@@ -38,7 +38,7 @@ public partial class 설정창 : Window
         var 규격 = _프로젝트.용지규격;
         if (출력.프린터고르기(규격, 1) is not { } 대화) return;
         var 시트 = 보정시트.그리기(규격, LayoutEngine.계산(규격), 대화.PrintQueue.FullName, x, y, 1, 1);
-        대화.PrintVisual(출력.용지장면(규격, 시트, x + 규격.인쇄.보정.X, y + 규격.인쇄.보정.Y), "보정 시트");
+        대화.PrintVisual(출력.용지장면(규격, 시트, x, y), "보정 시트");
     }
 
     private void 확인_Click(object sender, RoutedEventArgs e)
