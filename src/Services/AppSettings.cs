@@ -1,8 +1,6 @@
 using System.IO;
 using System.Runtime.CompilerServices;
-using System.Text.Encodings.Web;
 using System.Text.Json;
-using System.Text.Unicode;
 using DorvoVex.Logging;
 
 [assembly: InternalsVisibleTo("DorvoVex.Tests")]
@@ -20,13 +18,6 @@ public class AppSettings
         Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "DorvoVex", "settings.json");
 
     private static readonly Lazy<AppSettings> _현재 = new(읽기);
-
-    private static readonly JsonSerializerOptions _쓰기옵션 = new()
-    {
-        WriteIndented = true,
-        // 한글 이름·값을 \uXXXX로 바꾸지 않고 그대로 적어 사람이 고칠 수 있게 한다.
-        Encoder = JavaScriptEncoder.Create(UnicodeRanges.All)
-    };
 
     public static AppSettings Current => _현재.Value;
 
@@ -48,7 +39,7 @@ public class AppSettings
         try
         {
             Directory.CreateDirectory(Path.GetDirectoryName(파일경로)!);
-            File.WriteAllText(파일경로, JsonSerializer.Serialize(Current, _쓰기옵션));
+            File.WriteAllText(파일경로, JsonSerializer.Serialize(Current, 프로젝트파일.옵션));
         }
         catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
         {

@@ -17,8 +17,8 @@ public static class 프로젝트파일
     public const string 필터 = "라벨 프로젝트 (*.dvx)|*.dvx";
 
     // Read-only properties (Cell.비어있음, 데이터연결.요약) are derived, so they are left out of the
-    // file.
-    private static readonly JsonSerializerOptions 옵션 = new()
+    // file. The settings file (AppSettings) is written with the same options.
+    internal static readonly JsonSerializerOptions 옵션 = new()
     {
         WriteIndented = true,
         Encoder = JavaScriptEncoder.Create(UnicodeRanges.All),
