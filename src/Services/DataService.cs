@@ -35,19 +35,15 @@ public static class DataService
         return 번호들.Where(i => i >= 0 && i < 표.행수).Select(i => new 데이터행(표, 표.행[i])).ToList();
     }
 
-    /// <summary>자료 행 i를 시트 i / 총칸수, 칸 i % 총칸수 + 1에 박는다.</summary>
-    public static void 자료박기(LabelProject 프로젝트, IReadOnlyList<필드서식> 서식목록, IReadOnlyList<데이터행> 행들) =>
-        자료박기(프로젝트, 서식목록, 행들, LayoutEngine.계산(프로젝트.용지규격).총칸수);
-
     /// <summary>
-    /// 앞서 박은 개체(`자료에서박음`)를 모든 칸에서 걷어 낸 뒤, 행마다 서식대로 글자 개체를 만들어
-    /// 박는다. 모자란 시트는 더한다.
+    /// 자료 행 i를 시트 i / 총칸수, 칸 i % 총칸수 + 1에 박는다. 앞서 박은 개체(`자료에서박음`)를 모든 칸에서
+    /// 걷어 낸 뒤, 행마다 서식대로 글자 개체를 만들어 박는다. 모자란 시트는 더한다.
     /// </summary>
-    public static void 자료박기(LabelProject 프로젝트, IReadOnlyList<필드서식> 서식목록, IReadOnlyList<데이터행> 행들, int 총칸수)
+    public static void 자료박기(LabelProject 프로젝트, IReadOnlyList<필드서식> 서식목록, IReadOnlyList<데이터행> 행들)
     {
         foreach (var 셀 in 프로젝트.시트목록.SelectMany(시트 => 시트.셀목록))
             셀.개체목록.RemoveAll(개체 => 개체.자료에서박음);
-        총칸수 = Math.Max(1, 총칸수);
+        int 총칸수 = LayoutEngine.계산(프로젝트.용지규격).총칸수;
         for (int i = 0; i < 행들.Count; i++)
         {
             while (프로젝트.시트목록.Count <= i / 총칸수) 프로젝트.시트추가();

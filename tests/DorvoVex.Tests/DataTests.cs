@@ -101,14 +101,14 @@ public class DataTests : IDisposable
         프로젝트.시트목록[0].셀확보(1).개체목록.Add(손개체);
         var 서식 = 필드서식.기본배치(["이름", "금액"], new 라벨크기());
 
-        DataService.자료박기(프로젝트, 서식, DataService.출력할행들(연결(25)), 21);
+        DataService.자료박기(프로젝트, 서식, DataService.출력할행들(연결(25)));
         Assert.Equal(2, 프로젝트.시트목록.Count);
         var 끝칸 = 프로젝트.시트목록[1].셀확보(4).개체목록.Cast<TextObject>().ToList();
         Assert.Equal(new[] { "사람25", "25000" }, 끝칸.Select(개체 => 개체.내용));
         Assert.All(끝칸, 개체 => Assert.True(개체.자료에서박음));
         Assert.Equal(2, 프로젝트.시트목록[0].셀확보(21).개체목록.Count);
 
-        DataService.자료박기(프로젝트, 서식, DataService.출력할행들(연결(1)), 21);
+        DataService.자료박기(프로젝트, 서식, DataService.출력할행들(연결(1)));
         Assert.Equal(new[] { "손으로", "사람1", "1000" }, 프로젝트.시트목록[0].셀확보(1).개체목록.Cast<TextObject>().Select(개체 => 개체.내용));
         Assert.Equal(3, 프로젝트.시트목록.SelectMany(시트 => 시트.셀목록).Sum(셀 => 셀.개체목록.Count));
     }
