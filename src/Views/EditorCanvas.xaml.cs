@@ -950,9 +950,7 @@ public partial class EditorCanvas
                 그림도구.DrawRectangle(null, 안전선, 안전);
             }
         }
-        var host = new Dialogs.미리보기호스트틀();
-        host.추가(그림);
-        return host;
+        return new Dialogs.미리보기호스트틀(그림);
     }
 
     /// <summary>눈금자 — 화면 = 원점 + 배율 × mm 변환 그대로 눈금과 mm 숫자를 그린다.</summary>
@@ -1005,8 +1003,6 @@ public partial class EditorCanvas
                 }
             }
         }
-        var host = new Dialogs.미리보기호스트틀();
-        host.추가(그림);
-        return host;
+        return new Dialogs.미리보기호스트틀(그림);
     }
 }

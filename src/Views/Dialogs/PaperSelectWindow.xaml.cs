@@ -534,14 +534,9 @@ public class 미리보기호스트틀 : FrameworkElement
 {
     private readonly VisualCollection _자식들;
 
-    public 미리보기호스트틀(Visual 비주얼) : this()
+    public 미리보기호스트틀(Visual 비주얼)
     {
-        _자식들.Add(비주얼);
-    }
-
-    public 미리보기호스트틀()
-    {
-        _자식들 = new VisualCollection(this);
+        _자식들 = new VisualCollection(this) { 비주얼 };
         // Hit testing is off so mouse input on the preview passes through to the controls beneath
         // it.
         IsHitTestVisible = false;
@@ -551,8 +546,6 @@ public class 미리보기호스트틀 : FrameworkElement
     /// The single visual lives in a VisualCollection owned by this element. That makes it a visual
     /// child, so WPF renders it and applies this element's LayoutTransform to it.
     /// </summary>
-    public void 추가(Visual 비주얼) => _자식들.Add(비주얼);
-
     protected override int VisualChildrenCount => _자식들.Count;
     protected override Visual GetVisualChild(int index) => _자식들[index];
 }
