@@ -32,21 +32,29 @@ public static class 프로젝트파일
         JsonSerializer.Deserialize<LabelProject>(글, 옵션) ?? throw new JsonException("프로젝트 내용이 없습니다.");
 
     /// <summary>
-    /// 수정일시를 적고 빈 칸을 정리해 쓴다. 정리는 사본에 하므로 편집 중인 칸은 프로젝트에 그대로 남는다.
+    /// 빈 칸을 정리하고 수정일시를 적어 쓴다. 둘 다 사본에 하므로 편집 중인 프로젝트는 그대로 남는다
+    /// (실행 취소 이력이 저장을 고침으로 보지 않는다).
     /// </summary>
     public static void 저장(LabelProject 프로젝트, string 경로)
     {
-        프로젝트.수정일시 = DateTimeOffset.Now;
+        LabelProject 사본 = 정리본(프로젝트);
+        사본.수정일시 = DateTimeOffset.Now;
+        File.WriteAllText(경로, 직렬화(사본));
+    }
+
+    /// <summary>빈 칸을 뺀 사본 — 파일과 실행 취소 이력이 쓴다. 빈 칸은 고친 것이 아니다.</summary>
+    internal static LabelProject 정리본(LabelProject 프로젝트)
+    {
         LabelProject 사본 = 역직렬화(직렬화(프로젝트));
         foreach (Sheet 시트 in 사본.시트목록) 시트.빈칸정리();
-        File.WriteAllText(경로, 직렬화(사본));
+        return 사본;
     }
 
     public static LabelProject 불러오기(string 경로) => 역직렬화(File.ReadAllText(경로));
 }
 
 /// <summary>
-/// 실행 취소 이력 — 바뀔 때마다 프로젝트 전체를 JSON으로 찍어 두고, 되돌리면 그 글에서 새 프로젝트를 만든다.
+/// 실행 취소 이력 — 바뀔 때마다 프로젝트 전체를 JSON으로 찍어 두고(빈 칸은 빼고), 되돌리면 그 글에서 새 프로젝트를 만든다.
 /// </summary>
 public class 편집이력
 {
@@ -61,14 +69,14 @@ public class 편집이력
     public void 처음(LabelProject 프로젝트)
     {
         _단계.Clear();
-        _단계.Add(프로젝트파일.직렬화(프로젝트));
+        _단계.Add(프로젝트파일.직렬화(프로젝트파일.정리본(프로젝트)));
         _위치 = 0;
     }
 
     /// <summary>바뀐 뒤의 프로젝트를 한 단계로 남기고 다시 하기 몫은 버린다. 지금 단계와 같으면 남기지 않고 false.</summary>
     public bool 기록(LabelProject 프로젝트)
     {
-        string 글 = 프로젝트파일.직렬화(프로젝트);
+        string 글 = 프로젝트파일.직렬화(프로젝트파일.정리본(프로젝트));
         if (_위치 >= 0 && _단계[_위치] == 글) return false;
         _단계.RemoveRange(_위치 + 1, _단계.Count - _위치 - 1);
         _단계.Add(글);

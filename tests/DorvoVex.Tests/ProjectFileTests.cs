@@ -65,6 +65,12 @@ public class ProjectFileTests
         편집이력 이력 = new();
         이력.처음(프로젝트);
         Assert.False(이력.기록(프로젝트));   // 바뀐 것이 없으면 단계가 생기지 않는다
+        string 경로 = Path.Combine(Path.GetTempPath(), $"dvx-{Guid.NewGuid():N}{프로젝트파일.확장자}");
+        프로젝트파일.저장(프로젝트, 경로);
+        File.Delete(경로);
+        Assert.False(이력.기록(프로젝트));   // 저장은 고친 것이 아니다
+        프로젝트.시트목록[0].셀확보(9);
+        Assert.False(이력.기록(프로젝트));   // 빈 칸을 연 것도
         Assert.False(이력.되돌리기가능);
 
         TextObject 글 = (TextObject)프로젝트.시트목록[0].셀목록[0].개체목록[0];
