@@ -443,7 +443,9 @@ public partial class MainWindow : Window
         기록();
     }
 
-    /// <summary>연결된 필드의 메뉴 — 고른 필드에 묶인 글 개체를 넣는다.</summary>
+    /// <summary>
+    /// 연결된 필드의 메뉴 — 고른 필드를 선택한 바코드·QR 하나나 골라진 표 칸에 묶고, 아니면 그 필드에 묶인 글 개체를 넣는다.
+    /// </summary>
     private void 필드메뉴()
     {
         if (_프로젝트.데이터 is not { 필드목록캐시.Count: > 0 } 연결)
@@ -454,7 +456,16 @@ public partial class MainWindow : Window
         var 메뉴 = new ContextMenu { Placement = PlacementMode.MousePoint };
         // An empty 사용필드 means every field of the table is in use.
         foreach (string 필드 in 연결.사용필드.Count > 0 ? 연결.사용필드 : 연결.필드목록캐시)
-            메뉴.Items.Add(메뉴항목(필드, () => 넣기(new TextObject { 연결필드 = 필드, 너비 = 30, 높이 = 6 })));
+            메뉴.Items.Add(메뉴항목(필드, () =>
+            {
+                switch (캔버스.선택개체목록)
+                {
+                    case [BarcodeObject 바코드]: 바코드.연결필드 = 필드; 개체바뀜(); break;
+                    case [QrObject 큐알]: 큐알.연결필드 = 필드; 개체바뀜(); break;
+                    case var _ when 캔버스.표칸선택됨: 캔버스.표칸필드묶기(필드); break;
+                    default: 넣기(new TextObject { 연결필드 = 필드, 너비 = 30, 높이 = 6 }); break;
+                }
+            }));
         메뉴.IsOpen = true;
     }
 

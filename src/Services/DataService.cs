@@ -36,7 +36,8 @@ public static class DataService
     }
 
     /// <summary>
-    /// 자료 행 i를 시트 i / 총칸수, 칸 i % 총칸수 + 1에 박는다. 앞서 박은 개체(`자료에서박음`)를 모든 칸에서
+    /// 자료 행 i를 첫 시트의 `인쇄.시작칸`부터 이어 박는다(인쇄가 자료를 세는 자리와 같다): 칸 순번 p = i + 시작칸 - 1의
+    /// 시트 p / 총칸수, 칸 p % 총칸수 + 1. 앞서 박은 개체(`자료에서박음`)를 모든 칸에서
     /// 걷어 낸 뒤, 행마다 서식대로 글자 개체를 만들어 박는다. 모자란 시트는 더한다.
     /// </summary>
     public static void 자료박기(LabelProject 프로젝트, IReadOnlyList<필드서식> 서식목록, IReadOnlyList<데이터행> 행들)
@@ -46,8 +47,9 @@ public static class DataService
         int 총칸수 = LayoutEngine.계산(프로젝트.용지규격).총칸수;
         for (int i = 0; i < 행들.Count; i++)
         {
-            while (프로젝트.시트목록.Count <= i / 총칸수) 프로젝트.시트추가();
-            var 셀 = 프로젝트.시트목록[i / 총칸수].셀확보(i % 총칸수 + 1);
+            int 순번 = i + 프로젝트.인쇄.시작칸 - 1;
+            while (프로젝트.시트목록.Count <= 순번 / 총칸수) 프로젝트.시트추가();
+            var 셀 = 프로젝트.시트목록[순번 / 총칸수].셀확보(순번 % 총칸수 + 1);
             foreach (var 서식 in 서식목록) 셀.개체목록.Add(서식.개체만들기(행들[i].값(서식.필드명)));
         }
     }

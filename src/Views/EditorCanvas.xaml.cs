@@ -313,6 +313,18 @@ public partial class EditorCanvas
         표바뀜();
     }
 
+    /// <summary>골라진 칸들에 자료 필드를 묶는다.</summary>
+    public void 표칸필드묶기(string 필드)
+    {
+        if (!표칸선택됨) return;
+        var 표 = _칸표!;
+        var (위, 아래, 왼쪽, 오른쪽) = 표.범위넓히기(_칸시작.행, _칸시작.열, _칸끝.행, _칸끝.열);
+        for (int 행 = 위; 행 <= 아래; 행++)
+            for (int 열 = 왼쪽; 열 <= 오른쪽; 열++)
+                표.셀필드쓰기(행, 열, 필드);
+        표바뀜();
+    }
+
     /// <summary>골라진 칸에 합친 묶음이 있는가.</summary>
     public bool 표병합있음()
     {

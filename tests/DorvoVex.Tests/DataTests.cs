@@ -111,5 +111,13 @@ public class DataTests : IDisposable
         DataService.자료박기(프로젝트, 서식, DataService.출력할행들(연결(1)));
         Assert.Equal(new[] { "손으로", "사람1", "1000" }, 프로젝트.시트목록[0].셀확보(1).개체목록.Cast<TextObject>().Select(개체 => 개체.내용));
         Assert.Equal(3, 프로젝트.시트목록.SelectMany(시트 => 시트.셀목록).Sum(셀 => 셀.개체목록.Count));
+
+        // 쓰던 용지(시작칸 5): 인쇄가 건너뛰는 앞 네 칸은 비우고, 첫 행은 5번 칸에서 시트를 넘어 이어진다.
+        프로젝트.인쇄.시작칸 = 5;
+        DataService.자료박기(프로젝트, 서식, DataService.출력할행들(연결(25)));
+        Assert.Empty(프로젝트.시트목록[0].셀확보(4).개체목록);
+        Assert.Equal("사람1", ((TextObject)프로젝트.시트목록[0].셀확보(5).개체목록[0]).내용);
+        Assert.Equal("사람18", ((TextObject)프로젝트.시트목록[1].셀확보(1).개체목록[0]).내용);
+        Assert.Equal("사람25", ((TextObject)프로젝트.시트목록[1].셀확보(8).개체목록[0]).내용);
     }
 }

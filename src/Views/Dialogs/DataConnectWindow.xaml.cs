@@ -83,14 +83,14 @@ public partial class DataConnectWindow : Window
             첫행필드명.IsChecked = 지금연결.첫행이필드명;
             시트채우기(지금연결.시트명);
             읽어들이기();
-            항목되살리기(지금연결.사용필드);
+            항목되살리기(지금연결.사용필드.Count > 0 ? 지금연결.사용필드 : 지금연결.필드목록캐시); // 비었으면 모든 항목
         }
         else if (지금연결?.행 is { Count: > 0 })
         {
             // 원본 파일 없이 행만 있는 자료
             _표 = 지금연결.자료표();
             격자다시만들기();
-            항목되살리기(지금연결.사용필드);
+            항목되살리기(지금연결.사용필드.Count > 0 ? 지금연결.사용필드 : 지금연결.필드목록캐시); // 비었으면 모든 항목
         }
         상태갱신();
     }
@@ -223,6 +223,7 @@ public partial class DataConnectWindow : Window
         var 행들 = new List<string[]>();
         foreach (DataRow 줄 in _격자.Rows)
         {
+            if (줄.RowState == DataRowState.Deleted) continue; // 지운 줄
             var 칸들 = new string[필드명.Count];
             for (var i = 0; i < 필드명.Count; i++) 칸들[i] = 줄[i] as string ?? "";
             if (칸들.All(v => v.Trim().Length == 0)) continue; // 빈 줄
