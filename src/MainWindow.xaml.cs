@@ -84,6 +84,7 @@ public partial class MainWindow : Window
     /// <summary>새로 만들었거나 불러온 프로젝트를 맡는다 — 이력을 새로 시작하고 첫 시트의 1번 칸을 연다.</summary>
     private void 프로젝트시작(LabelProject 프로젝트, string? 경로)
     {
+        SheetRenderer.이미지캐시비우기(); // 앞 프로젝트의 그림들
         _프로젝트 = 프로젝트;
         _파일경로 = 경로;
         _시트인덱스 = 0;
@@ -569,6 +570,9 @@ public partial class MainWindow : Window
         // While a text box has the focus (the canvas's in-place editor, the ribbon's size box) the
         // keys belong to the text.
         if (Keyboard.FocusedElement is TextBox) return;
+        // In a list or combo box (the sheet list, the ribbon's drop-downs) Delete and the arrows are its own.
+        if (Keyboard.FocusedElement is ListBox or ListBoxItem or ComboBox or ComboBoxItem
+            && e.Key is Key.Delete or Key.Left or Key.Right or Key.Up or Key.Down) return;
         bool 컨트롤 = Keyboard.Modifiers == ModifierKeys.Control;
         double 걸음 = Keyboard.Modifiers.HasFlag(ModifierKeys.Shift) ? 0.1 : 1;
         switch (e.Key)

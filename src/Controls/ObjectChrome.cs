@@ -345,6 +345,9 @@ public class ObjectChrome : Canvas
         개체.위치Y = 맞춤(새Y);
         개체.너비 = Math.Max(최소크기, 맞춤(새너비));
         개체.높이 = Math.Max(최소크기, 맞춤(새높이));
+        // 선의 0인 변(가로선의 높이, 세로선의 너비)은 제자리에 0으로 둡니다 — 최소 크기를 주면 선이 기웁니다.
+        if (개체 is LineObject && _시작너비 == 0) (개체.위치X, 개체.너비) = (_시작X, 0);
+        if (개체 is LineObject && _시작높이 == 0) (개체.위치Y, 개체.높이) = (_시작Y, 0);
         if (개체 is CircleTextObject 원 && 전소 > 0.01)
         {
             var 비 = Math.Min(개체.너비, 개체.높이) / 전소;

@@ -26,7 +26,6 @@ public partial class 설정창 : Window
         보정Y칸.Text = 인쇄.보정오프셋Y.ToString(CultureInfo.InvariantCulture);
         켤때용지선택칸.IsChecked = AppSettings.Current.켤때용지선택;
         도로명키칸.Text = AppSettings.Current.주소키.도로명주소API키;
-        인증키칸.Text = AppSettings.Current.주소키.주소API인증키;
     }
 
     /// <summary>
@@ -58,7 +57,7 @@ public partial class 설정창 : Window
         (인쇄.매수, 인쇄.인쇄범위, 인쇄.시작칸, 인쇄.보정오프셋X, 인쇄.보정오프셋Y) = 새값;
 
         AppSettings.Current.켤때용지선택 = 켤때용지선택칸.IsChecked == true;
-        AppSettings.Current.주소키 = new 주소키(도로명키칸.Text.Trim(), 인증키칸.Text.Trim());
+        AppSettings.Current.주소키 = AppSettings.Current.주소키 with { 도로명주소API키 = 도로명키칸.Text.Trim() };
         AppSettings.저장();
         DialogResult = 바뀜;
     }
