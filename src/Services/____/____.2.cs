@@ -10,7 +10,7 @@ namespace DorvoVex.Services.업데이트;
 /// </summary>
 public static class 서명검사
 {
-    /// <summary>서명자 이름에 이 가운데 하나가 들어 있어야 한다.</summary>
+    /// <summary>서명자 이름이 이 가운데 하나와 같아야 한다.</summary>
     public static readonly string[] 허용서명자 = { "TALMEZO SOFT SOLUTIONS" };
 
     /// <summary>
@@ -19,12 +19,13 @@ public static class 서명검사
     private static readonly Guid _일반검증 = new("00AAC56B-CD44-11d0-8CC2-00C04FC295EE");
 
     /// <summary>
-    /// Values for the WINTRUST_DATA fields: no UI, a file choice, and a provider flag that skips
-    /// revocation checks.
+    /// Values for the WINTRUST_DATA fields: no UI, a file choice, revocation checks over the whole
+    /// chain, and a provider flag that checks the chain except its root.
     /// </summary>
     private const uint 화면없음 = 2;
     private const uint 파일로검증 = 1;
-    private const uint 폐기확인안함 = 16;
+    private const uint 사슬전체폐기확인 = 1;
+    private const uint 뿌리빼고폐기확인 = 0x80;
 
     [DllImport("wintrust.dll", EntryPoint = "WinVerifyTrust", ExactSpelling = true, CharSet = CharSet.Unicode)]
     private static extern uint WinVerifyTrust(nint 창, [MarshalAs(UnmanagedType.LPStruct)] Guid 동작, ref 검증자료 자료);
@@ -38,8 +39,8 @@ public static class 서명검사
         if (결과 != 0) return $"설치 파일의 서명이 올바르지 않습니다(코드 0x{결과:X8}).";
 
         string 서명자 = 서명자이름(파일경로);
-        // The signer name is matched as a substring, ignoring case, against each allowed name.
-        if (!허용서명자.Any(이름 => 서명자.Contains(이름, StringComparison.OrdinalIgnoreCase)))
+        // The signer name must equal an allowed name, ignoring case.
+        if (!허용서명자.Any(이름 => 서명자.Equals(이름, StringComparison.OrdinalIgnoreCase)))
             return "설치 파일의 서명자가 세모네모가 아닙니다.";
         return "";
     }
@@ -74,9 +75,10 @@ public static class 서명검사
             {
                 크기 = (uint)Marshal.SizeOf<검증자료>(),
                 화면선택 = 화면없음,
+                폐기확인 = 사슬전체폐기확인,
                 자료종류 = 파일로검증,
                 파일 = 파일자료,
-                제공자옵션 = 폐기확인안함
+                제공자옵션 = 뿌리빼고폐기확인
             };
             return WinVerifyTrust(IntPtr.Zero, _일반검증, ref 자료);
         }
