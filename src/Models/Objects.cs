@@ -120,4 +120,15 @@ public class LineObject : LabelObject
         개체ID = System.Guid.NewGuid().ToString("N"), 위치X = 위치X, 위치Y = 위치Y, 너비 = 너비, 높이 = 높이,
         회전각 = 회전각, 잠금여부 = 잠금여부
     };
+
+    protected override void 종류별서식입히기(LabelObject 대상)
+    {
+        if (대상 is LineObject 선)
+        {
+            선.두께 = 두께;
+            선.색 = 색;
+            선.점선여부 = 점선여부;
+            선.투명도 = 투명도;
+        }
+    }
 }

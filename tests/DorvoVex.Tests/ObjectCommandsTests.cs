@@ -60,6 +60,12 @@ public class ObjectCommandsTests
         Assert.False(표.배경투명);
         Assert.Equal(new 서식값("굴림", 10.5, null, "#123456", null), ObjectCommands.서식읽기(글));
         Assert.Equal(new 서식값("맑은 고딕", 10, null, "#111111", null), ObjectCommands.서식읽기(잠긴글));
+
+        // 선의 서식을 다른 선에 입히면 두께·색·점선·투명도도 옮는다
+        선.점선여부 = true; 선.투명도 = 40;
+        var 다른선 = new LineObject();
+        선.서식만입히기(다른선);
+        Assert.Equal((0.5, "#123456", true, 40), (다른선.두께, 다른선.색, 다른선.점선여부, 다른선.투명도));
     }
 
     [Fact]
