@@ -341,7 +341,7 @@ public static class SheetRenderer
             var 한글 = 문자.글자크기 * PT_TO_MM * 1.15;
             // These spacings must match 세로쓰기그리기 exactly, or the overflow check disagrees with what
             // is drawn.
-            var 한열에 = Math.Max(1, (int)(문자.높이 / Math.Max(0.01, 한글)));
+            var 한열에 = Math.Max(1, (int)((문자.높이 - 문자.글자크기 * PT_TO_MM + 0.001) / Math.Max(0.01, 한글)) + 1);
             // The 0.01mm tolerance keeps rounding noise from flagging text that fits exactly.
             return 세로열수(찍을글, 한열에) * 한칸 > 문자.너비 + 0.01;
         }
@@ -371,7 +371,7 @@ public static class SheetRenderer
         var 너비 = Math.Max(0.1, 문자.너비);
         var 높이 = Math.Max(0.1, 문자.높이);
         var 한글 = 글자크기mm * 1.15;   // 세로 글자 간격
-        var 한열에 = Math.Max(1, (int)(높이 / Math.Max(0.01, 한글)));
+        var 한열에 = Math.Max(1, (int)((높이 - 글자크기mm + 0.001) / Math.Max(0.01, 한글)) + 1);   // 그리기 고리가 한 열에 넣는 글자 수
         // The drawn width is capped at the box width, so extra columns never push the 왼쪽 or 가운데
         // anchor outside the box.
         var 그린너비 = Math.Min(너비, 세로열수(찍을글, 한열에) * 한칸);
@@ -383,7 +383,7 @@ public static class SheetRenderer
         };
         var x = 줄머리x - 한칸;         // 첫 열
         var 한글높이 = 글자크기mm * 1.15;   // 글자 사이 간격
-        var 줄수 = Math.Max(1, 찍을글.Count(글 => 글 != '\n' && 글 != '\r'));
+        var 줄수 = Math.Max(1, Math.Min(한열에, 찍을글.Replace("\r", "").Split('\n').Max(줄 => 줄.Length)));   // 가장 긴 열의 글자 수
         var 그린높이 = Math.Min(문자.높이, 줄수 * 한글높이);
         var 시작y = 문자.세로정렬 switch
         {
@@ -394,7 +394,7 @@ public static class SheetRenderer
         var y = 시작y;
         foreach (var 글 in 찍을글)
         {
-            if (글 == '\n') { x -= 한칸; y = 문자.위치Y; continue; }   // 줄바꿈: 다음 열은 상자 윗변에서 시작한다.
+            if (글 == '\n') { x -= 한칸; y = 시작y; continue; }   // 줄바꿈: 다음 열도 시작y에서 시작한다.
             if (글 == '\r') continue;
             // A character that would pass the box bottom by more than 0.001mm starts a new column
             // back at 시작y.
