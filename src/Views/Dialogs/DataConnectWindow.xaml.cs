@@ -622,6 +622,7 @@ public partial class DataConnectWindow : Window
 
     private void 서식항목_바뀜(object sender, SelectionChangedEventArgs e)
     {
+        if (_서식채우는중) return; // 고친 항목의 요약만 다시 채우는 중 — 고른 항목은 그대로입니다
         var i = 서식항목목록.SelectedIndex;
         _고른서식 = i >= 0 && i < _서식들.Count ? _서식들[i] : null;
         서식판에채우기();
@@ -680,7 +681,9 @@ public partial class DataConnectWindow : Window
         if (숫자(서식폭.Text) is { } 너비 && 너비 > 0) 몫.너비 = Math.Max(1, 너비);
         if (숫자(서식높이.Text) is { } 높이 && 높이 > 0) 몫.높이 = Math.Max(1, 높이);
         상자다시그리기(몫);
+        _서식채우는중 = true; // 목록을 다시 채워도 치고 있는 칸은 되쓰지 않습니다
         목록채우기();
+        _서식채우는중 = false;
         넘침살피기();
     }
 
