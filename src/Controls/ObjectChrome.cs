@@ -52,9 +52,9 @@ public class ObjectChrome : Canvas
     public DorvoVex.Services.출력문맥 출력문맥
     {
         get => _프리젠터.출력문맥;
-        // Changing the context redraws at once, because the context changes how the object is
-        // measured.
-        set { _프리젠터.출력문맥 = value; _프리젠터.다시그리기(); }
+        // Changing the context redraws and re-measures the overflow outline at once, because the
+        // context changes how the object is measured.
+        set { _프리젠터.출력문맥 = value; 전체갱신(); }
     }
 
     /// <summary>움직임·크기 조절의 자리맞춤 단위(mm, 0 이면 안 맞춤).</summary>

@@ -782,6 +782,9 @@ public partial class EditorCanvas
             _원점X = _팬시작원점X + (현재.X - _팬시작.X);
             _원점Y = _팬시작원점Y + (현재.Y - _팬시작.Y);
             다시그리기();
+            // 편집 중인 상자도 원점을 따라 옮긴다
+            if (_인라인편집기 is not null && _편집중개체 is { } 편집개체)
+                _인라인편집기.Margin = 편집기위치(편집개체, 편집서식읽기(편집개체).글자크기);
             return;
         }
         if (!_러버밴드중) return;
