@@ -15,7 +15,7 @@ public class 필드서식
     /// <summary>줄 높이 대비 글자 높이 비</summary>
     private const double 줄높이비 = 1.4;
     /// <summary>1 mm = 72/25.4 pt</summary>
-    private const double PT_TO_MM역 = 72 / 25.4;
+    private const double MM_TO_PT = 72 / 25.4;
     /// <summary>기본 글자 크기(pt)</summary>
     private const double 기본글자크기 = 9.0;
 
@@ -70,10 +70,10 @@ public class 필드서식
         // field the 6.2 mm cap applies.
         double 한줄몫 = Math.Min(6.2, 안쪽높이 / 줄수);
         // The box takes about 81% of each line step, so a 6.2 mm step gives a 5 mm box.
-        double 높이 = Math.Max(1.5, 한줄몫 * 0.8064516129032258);
+        double 높이 = Math.Max(1.5, 한줄몫 * (5 / 6.2));
         // Height divided by the line ratio, converted mm to pt and rounded down to 0.1 pt, kept
         // within 4..9 pt. A 5 mm box gives about 10.1 pt, capped at 9.
-        double 글자크기 = Math.Clamp(Math.Floor(높이 / 줄높이비 * PT_TO_MM역 * 10) / 10, 4, 기본글자크기);
+        double 글자크기 = Math.Clamp(Math.Floor(높이 / 줄높이비 * MM_TO_PT * 10) / 10, 4, 기본글자크기);
         return 필드들.Select((이름, i) => new 필드서식
         {
             필드명 = 이름,

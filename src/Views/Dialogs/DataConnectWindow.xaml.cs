@@ -6,6 +6,7 @@ using System.Windows.Input;
 using Microsoft.Win32;
 using DorvoVex.Logging;
 using DorvoVex.Models;
+using DorvoVex.Rendering;
 using DorvoVex.Services;
 
 namespace DorvoVex.Views.Dialogs;
@@ -46,8 +47,6 @@ public partial class DataConnectWindow : Window
     private DorvoVex.Models.필드서식? _고른서식;
     private readonly Dictionary<DorvoVex.Models.필드서식, Border> _상자 = [];
     private double _배율 = 1; // dip/mm
-    private const double MM_TO_DIP = 96.0 / 25.4;
-    private const double PT_TO_MM = 0.35277777777777775; // 1pt = 25.4/72 mm
     private System.Windows.Point _칸원점; // 칸판 안에서 라벨의 왼쪽 위
     private DorvoVex.Models.필드서식? _끄는것;
     private System.Windows.Point _끌기시작;
@@ -121,12 +120,12 @@ public partial class DataConnectWindow : Window
             시트콤보.IsEnabled = 시트들.Count > 0;
             if (시트들.Count > 0)
             {
-                var i = 고를시트 is { Length: > 0 } ? 시트들.ToList().IndexOf(고를시트) : 0;
+                var i = 고를시트 is { Length: > 0 } ? 시트들.IndexOf(고를시트) : 0;
                 시트콤보.SelectedIndex = Math.Max(0, i);
             }
-            var 글자 = 시트들.Count == 0 && _파일경로.Length > 0;
-            인코딩콤보.IsEnabled = 글자;
-            구분자콤보.IsEnabled = 글자;
+            var 글자파일 = 시트들.Count == 0 && _파일경로.Length > 0;
+            인코딩콤보.IsEnabled = 글자파일;
+            구분자콤보.IsEnabled = 글자파일;
         }
         finally
         {
@@ -609,13 +608,10 @@ public partial class DataConnectWindow : Window
 
     private void 목록채우기()
     {
-        var 고른이름 = 서식항목목록.SelectedIndex;
+        var 고른번호 = 서식항목목록.SelectedIndex;
         서식항목목록.ItemsSource = _서식들.Select(서 =>
-        {
-            var 이름 = 서.필드명;
-            return new 서식줄(이름, $"{서.글꼴} {N(서.글자크기)}pt{(서.굵게 ? " · 굵게" : "")}");
-        }).ToList();
-        if (고른이름 >= 0 && 고른이름 < _서식들.Count) 서식항목목록.SelectedIndex = 고른이름;
+            new 서식줄(서.필드명, $"{서.글꼴} {N(서.글자크기)}pt{(서.굵게 ? " · 굵게" : "")}")).ToList();
+        if (고른번호 >= 0 && 고른번호 < _서식들.Count) 서식항목목록.SelectedIndex = 고른번호;
     }
 
     public record 서식줄(string 필드명, string 요약);
@@ -697,8 +693,8 @@ public partial class DataConnectWindow : Window
         var 안나옴 = new List<DorvoVex.Models.필드서식>();
         foreach (var 서 in _서식들)
         {
-            var 글 = 글재기(서, 첫줄값(서.필드명));
-            if (서.높이 + 0.05 < 글.Height / Math.Max(0.0001, _배율)) 안나옴.Add(서);
+            var 크기 = 글재기(서, 첫줄값(서.필드명));
+            if (서.높이 + 0.05 < 크기.Height / Math.Max(0.0001, _배율)) 안나옴.Add(서);
         }
         return 안나옴;
     }
@@ -707,8 +703,7 @@ public partial class DataConnectWindow : Window
     {
         var 몫 = _고른서식;
         if (몫 is null) { 넘침안내.Text = ""; return; }
-        var 글 = 첫줄값(몫.필드명);
-        var 크기 = 글재기(몫, 글);
+        var 크기 = 글재기(몫, 첫줄값(몫.필드명));
         var 라벨 = _규격 is null ? null : 작업라벨;
         var 라벨밖 = 라벨 is not null &&
             (몫.위치X < -0.01 || 몫.위치Y < -0.01 || 몫.위치X + 몫.너비 > 라벨.너비 + 0.01 || 몫.위치Y + 몫.높이 > 라벨.높이 + 0.01);
@@ -759,8 +754,8 @@ public partial class DataConnectWindow : Window
 
     private void 배율바꾸기(double 배수)
     {
-        var 바닥 = _배율 <= 0 ? MM_TO_DIP : _배율;
-        _정한배율 = Math.Clamp(바닥 * 배수, MM_TO_DIP * 0.1, MM_TO_DIP * 8); // 10%~800%
+        var 바닥 = _배율 <= 0 ? SheetRenderer.MM_TO_DIP : _배율;
+        _정한배율 = Math.Clamp(바닥 * 배수, SheetRenderer.MM_TO_DIP * 0.1, SheetRenderer.MM_TO_DIP * 8); // 10%~800%
         칸다시그리기();
     }
 
@@ -847,9 +842,9 @@ public partial class DataConnectWindow : Window
 
         var 창폭 = 칸보기.ViewportWidth > 10 ? 칸보기.ViewportWidth : 칸보기.ActualWidth;
         var 창높이 = 칸보기.ViewportHeight > 10 ? 칸보기.ViewportHeight : 칸보기.ActualHeight;
-        var 대강 = Math.Min((창폭 - 52) / 라벨.너비, (창높이 - 52) / 라벨.높이); // 여백 26씩 양쪽
-        if (대강 <= 0) return;
-        _배율 = _정한배율 ?? 대강;
+        var 맞춤배율 = Math.Min((창폭 - 52) / 라벨.너비, (창높이 - 52) / 라벨.높이); // 여백 26씩 양쪽
+        if (맞춤배율 <= 0) return;
+        _배율 = _정한배율 ?? 맞춤배율;
         var 폭dip = 라벨.너비 * _배율;
         var 높이dip = 라벨.높이 * _배율;
         // 큰 배율에서는 캔버스를 라벨보다 크게(≥ 화면) 키워 왼쪽·위 상자도 스크롤로 닿게 하고,
@@ -857,7 +852,7 @@ public partial class DataConnectWindow : Window
         칸판.Width = Math.Max(창폭, 폭dip + 52);
         칸판.Height = Math.Max(창높이, 높이dip + 52);
         _칸원점 = new System.Windows.Point((칸판.Width - 폭dip) / 2, (칸판.Height - 높이dip) / 2);
-        배율표시.Text = $"{_배율 / MM_TO_DIP * 100:0}%"; // 실제 크기일 때 100%
+        배율표시.Text = $"{_배율 / SheetRenderer.MM_TO_DIP * 100:0}%"; // 실제 크기일 때 100%
 
         var 칸 = new Border
         {
@@ -930,7 +925,7 @@ public partial class DataConnectWindow : Window
         {
             글.Text = 첫줄값(서.필드명);
             글.FontFamily = new System.Windows.Media.FontFamily(서.글꼴);
-            글.FontSize = Math.Max(1.0, 서.글자크기 * PT_TO_MM * _배율);
+            글.FontSize = Math.Max(1.0, 서.글자크기 * SheetRenderer.PT_TO_MM * _배율);
             글.FontWeight = 서.굵게 ? FontWeights.Bold : FontWeights.Normal;
             글.FontStyle = 서.기울임 ? FontStyles.Italic : FontStyles.Normal;
             글.TextDecorations = 서.밑줄 ? TextDecorations.Underline : null;
@@ -1065,7 +1060,7 @@ public partial class DataConnectWindow : Window
                 서.기울임 ? FontStyles.Italic : FontStyles.Normal,
                 서.굵게 ? FontWeights.Bold : FontWeights.Normal,
                 FontStretches.Normal),
-            Math.Max(1.0, 서.글자크기 * PT_TO_MM * _배율),
+            Math.Max(1.0, 서.글자크기 * SheetRenderer.PT_TO_MM * _배율),
             System.Windows.Media.Brushes.Black,
             null, System.Windows.Media.TextFormattingMode.Ideal, 1.0)
         { MaxTextWidth = Math.Max(1.0, 서.너비 * _배율) };

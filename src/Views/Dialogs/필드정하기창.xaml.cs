@@ -47,13 +47,13 @@ public partial class 필드정하기창 : Window
 
     private void 확인_Click(object sender, RoutedEventArgs e)
     {
-        var 이름 = 이름들();
-        if (이름.Count == 0) { 알림("필드 이름을 하나 이상 적어 주세요."); return; }
+        var 적힌이름 = 이름들();
+        if (적힌이름.Count == 0) { 알림("필드 이름을 하나 이상 적어 주세요."); return; }
         // 표의 열 이름은 대소문자를 가리지 않으므로 같은 이름으로 본다.
-        var 겹침 = 이름.GroupBy(n => n, StringComparer.OrdinalIgnoreCase).Where(묶음 => 묶음.Count() > 1).Select(묶음 => 묶음.Key).ToList();
+        var 겹침 = 적힌이름.GroupBy(n => n, StringComparer.OrdinalIgnoreCase).Where(묶음 => 묶음.Count() > 1).Select(묶음 => 묶음.Key).ToList();
         if (겹침.Count > 0) { 알림("같은 필드 이름이 두 번 이상 있습니다 — " + string.Join(", ", 겹침)); return; }
         필드명.Clear();
-        필드명.AddRange(이름);
+        필드명.AddRange(적힌이름);
         고른서식 = 서식콤보.SelectedItem as string is { } 서식 && 서식 != 직접입력 ? 서식 : "";
         DialogResult = true;
     }
