@@ -149,7 +149,7 @@ public partial class ObjectBarcodeWindow : Window
         const int 영역 = 500;
         // Scales the object width to 500 px; for an object 50 wide the factor is 10, and a height
         // of 20 gives a 200 px tall bitmap.
-        double 배율 = (double)영역 / 그림.너비;
+        double 배율 = 영역 / 그림.너비;
         int 높이 = (int)(그림.높이 * 배율);
 
         DrawingVisual 묶음 = new();

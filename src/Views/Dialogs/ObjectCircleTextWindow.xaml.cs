@@ -221,10 +221,10 @@ public partial class ObjectCircleTextWindow : Window
         고름(호설명, !원모드);
     }
 
-    private void 고름(System.Windows.Documents.Run 줄, bool 고름)
+    private void 고름(System.Windows.Documents.Run 줄, bool 골랐음)
     {
-        줄.FontWeight = 고름 ? FontWeights.Bold : FontWeights.Normal;
-        줄.Foreground = (Brush)FindResource(고름 ? "Text2" : "Muted");
+        줄.FontWeight = 골랐음 ? FontWeights.Bold : FontWeights.Normal;
+        줄.Foreground = (Brush)FindResource(골랐음 ? "Text2" : "Muted");
     }
 
     // ===== 미리보기 =====
@@ -237,7 +237,7 @@ public partial class ObjectCircleTextWindow : Window
         // 미리보기 해상도: 면 높이 440px를 기준으로, 원 가장자리가 잘리지 않도록
         // 개체 칫수(반지름·글자 높이 기준 여백)와 큰 쪽을 면으로 사용합니다.
         // 여백은 글자 높이를 포인트에서 mm로 바꾼 뒤 계산합니다.
-        double 글자mm = _사본.글자크기 * 0.35277777777777775;
+        double 글자mm = _사본.글자크기 * SheetRenderer.PT_TO_MM;
         // The square side covers the object box and the text circle plus glyph height, plus 2 mm;
         // radius 30 with 12 pt text gives about 68.5 mm.
         double 면 = Math.Max(Math.Max(_사본.너비, _사본.높이), (_사본.반지름 + 글자mm) * 2) + 2;

@@ -145,11 +145,11 @@ public partial class ObjectQrWindow : Window
             SheetRenderer.개체그리기(dc, 모양, null);
             dc.Pop();
         }
-        var 글자 = new RenderTargetBitmap(264, 264, 96, 96, PixelFormats.Pbgra32);
-        글자.Render(그림);
+        var 사진 = new RenderTargetBitmap(264, 264, 96, 96, PixelFormats.Pbgra32);
+        사진.Render(그림);
         // Frozen so the bitmap can no longer change after it is handed to the Image.
-        글자.Freeze();
-        미리보기그림.Source = 글자;
+        사진.Freeze();
+        미리보기그림.Source = 사진;
 
         미리보기그림.Visibility = Visibility.Visible;
         안내글.Visibility = Visibility.Collapsed;

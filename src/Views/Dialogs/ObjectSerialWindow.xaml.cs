@@ -128,10 +128,10 @@ public partial class ObjectSerialWindow : Window
             }
             dc.Pop();
         }
-        var 글자 = new RenderTargetBitmap(460, 세로픽셀, 96, 96, PixelFormats.Pbgra32);
-        글자.Render(그림);
-        글자.Freeze();
-        미리보기그림.Source = 글자;
+        var 사진 = new RenderTargetBitmap(460, 세로픽셀, 96, 96, PixelFormats.Pbgra32);
+        사진.Render(그림);
+        사진.Freeze();
+        미리보기그림.Source = 사진;
     }
 
     private void 적용_Click(object sender, RoutedEventArgs e)

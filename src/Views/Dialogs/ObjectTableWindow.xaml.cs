@@ -85,7 +85,7 @@ public partial class ObjectTableWindow : Window
     /// <summary>입력 칸의 숫자 — 못 읽으면 null.</summary>
     private static double? 숫자(string 글)
         => double.TryParse(글.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out double 값)
-            ? 값 : (double?)null;
+            ? 값 : null;
 
     /// <summary>
     /// 지금 손보는 표를 받은 칸에 구워 비춘다. 그리는 범위는 표의 너비×높이에 선두께의
@@ -96,9 +96,9 @@ public partial class ObjectTableWindow : Window
         var 복사본 = (TableObject)_사본.복제();
         복사본.위치X = 0;
         복사본.위치Y = 0;
-        double 선반 = 복사본.선두께 / 2.0;
-        double 묶음너비 = 복사본.너비 + 선반 * 2;
-        double 묶음높이 = 복사본.높이 + 선반 * 2;
+        double 선두께절반 = 복사본.선두께 / 2.0;
+        double 묶음너비 = 복사본.너비 + 선두께절반 * 2;
+        double 묶음높이 = 복사본.높이 + 선두께절반 * 2;
 
         // Example: a 100×40 mm table with 1 mm lines is drawn over 101×41 mm, so the scale is
         // about 4.55 and the bitmap is 187 pixels tall.
@@ -110,17 +110,17 @@ public partial class ObjectTableWindow : Window
         {
             dc.PushTransform(new ScaleTransform(배율, 배율));
             dc.DrawRectangle(Brushes.White, null, new Rect(0, 0, 묶음너비, 묶음높이));
-            dc.PushTransform(new TranslateTransform(선반, 선반));   // 가 모서리가 이미지 안에 보이게
+            dc.PushTransform(new TranslateTransform(선두께절반, 선두께절반));   // 가 모서리가 이미지 안에 보이게
             SheetRenderer.개체그리기(dc, 복사본, null);
             dc.Pop();
             // Two pops match the two pushed transforms, the scale and the shift.
             dc.Pop();
         }
 
-        var 글자 = new RenderTargetBitmap(460, 세로픽셀, 96, 96, PixelFormats.Pbgra32);
-        글자.Render(그림);
-        글자.Freeze();
-        미리보기그림.Source = 글자;
+        var 사진 = new RenderTargetBitmap(460, 세로픽셀, 96, 96, PixelFormats.Pbgra32);
+        사진.Render(그림);
+        사진.Freeze();
+        미리보기그림.Source = 사진;
     }
 
     private void 적용_Click(object sender, RoutedEventArgs e)

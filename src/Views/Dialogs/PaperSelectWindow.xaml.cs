@@ -41,9 +41,6 @@ public partial class PaperSelectWindow : Window
     // 제품구분 목록의 맨 위 항목
     private const string 전체선택 = "\u0001전체라벨";
 
-    // mm → 96dpi 픽셀
-    private const double PageToPixel = 3.7795275590551185;
-
     /// <param name="라이브러리">용지 데이터</param>
     /// <param name="처음선택코드">
     ///   편집창에서 연 경우 지금 사용자가 쓰는 용지의 코드.
@@ -97,13 +94,7 @@ public partial class PaperSelectWindow : Window
     }
 
     private string 현재용지구분
-    {
-        get
-        {
-            var 표시 = (용지구분선택.SelectedItem as ComboBoxItem)?.Content as string;
-            return 표시 == null ? "" : 표시;
-        }
-    }
+        => (용지구분선택.SelectedItem as ComboBoxItem)?.Content as string ?? "";
 
     private void 제품구분채우기()
     {
@@ -135,8 +126,7 @@ public partial class PaperSelectWindow : Window
                 // Categories with no specs for this paper type are left out entirely.
                 if (개수 == 0) continue;
 
-                var 항목 = 항목만들기(이름, $"{개수}종");
-                제품구분목록.Items.Add(항목);
+                제품구분목록.Items.Add(항목만들기(이름, $"{개수}종"));
             }
 
             if (제품구분목록.Items.Count > 0)
@@ -343,12 +333,12 @@ public partial class PaperSelectWindow : Window
         var 그림 = new ContainerVisual();
         그림.Children.Add(SheetRenderer.용지배열그리기(규격, 배치.셀목록, 0));
         // The renderer draws in millimetres; this scale turns them into 96 dpi pixels.
-        그림.Transform = new ScaleTransform(PageToPixel, PageToPixel);
+        그림.Transform = new ScaleTransform(SheetRenderer.MM_TO_DIP, SheetRenderer.MM_TO_DIP);
 
         // The host must be given the page size in pixels, because a FrameworkElement wrapping a
         // raw visual does not measure its content.
-        double 가로 = 규격.용지.너비 * PageToPixel;
-        double 세로 = 규격.용지.높이 * PageToPixel;
+        double 가로 = 규격.용지.너비 * SheetRenderer.MM_TO_DIP;
+        double 세로 = 규격.용지.높이 * SheetRenderer.MM_TO_DIP;
 
         // The preview is fitted inside 250×330 while keeping the aspect ratio. For example, a
         // 210×297 mm page becomes about 793.7×1122.5 px, the factor is min(0.315, 0.294) = 0.294,

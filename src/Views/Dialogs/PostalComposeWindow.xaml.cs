@@ -141,9 +141,9 @@ public partial class PostalComposeWindow : Window
         // or negative pixel dimension.
         double 그림너비mm = Math.Max(1.0, 너비mm - 시작X);
         double 그림높이mm = Math.Max(1.0, 높이mm - 시작Y);
-        // Three preview pixels per screen pixel: 96/25.4 converts mm to device-independent pixels,
+        // Three preview pixels per screen pixel: MM_TO_DIP converts mm to device-independent pixels,
         // so 1 mm ≈ 11.34 px and a 40 mm wide stack renders 454 px wide.
-        const double 확대 = 3 * 96.0 / 25.4;
+        const double 확대 = 3 * SheetRenderer.MM_TO_DIP;
         int 픽셀너비 = (int)Math.Ceiling(그림너비mm * 확대);
         int 픽셀높이 = (int)Math.Ceiling(그림높이mm * 확대);
         var 안내그림 = new DrawingVisual();
