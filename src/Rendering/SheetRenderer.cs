@@ -59,8 +59,8 @@ public static class SheetRenderer
         int 시작칸 = 1, bool 셀테두리 = false, int 시트인덱스 = 0,
         일련번호기준? 일련기준 = null, int 장시작순번 = 0)
     {
-        var 후면 = new DrawingVisual();
-        using var 그리기 = 후면.RenderOpen();
+        var 그림 = new DrawingVisual();
+        using var 그리기 = 그림.RenderOpen();
         var 용지 = 프로젝트.용지규격.용지;
         // The transparent rectangle gives the visual the full paper bounds even when no cell draws
         // anything.
@@ -90,8 +90,7 @@ public static class SheetRenderer
             if (셀 == null || !셀.사용여부 || 셀.개체목록.Count == 0) continue;
 
             // 칸 원점으로 평행이동하고, 클립으로 인접 칸 침범을 막는다.
-            var 변환 = new TranslateTransform(칸.X, 칸.Y);
-            그리기.PushTransform(변환);
+            그리기.PushTransform(new TranslateTransform(칸.X, 칸.Y));
             그리기.PushClip(new RectangleGeometry(new Rect(0, 0, 칸.너비, 칸.높이)));
             if (프로젝트.눕힘)
             {
@@ -128,7 +127,7 @@ public static class SheetRenderer
             그리기.Pop();
             그리기.Pop();
         }
-        return 후면;
+        return 그림;
     }
 
     /// <summary>
@@ -338,10 +337,10 @@ public static class SheetRenderer
         if (TextObject.세로쓰기인가(문자.쓰기방향))
         {
             var 한칸 = 문자.글자크기 * PT_TO_MM * 1.35;
-            var 한글 = 문자.글자크기 * PT_TO_MM * 1.15;
+            var 글간격 = 문자.글자크기 * PT_TO_MM * 1.15;
             // These spacings must match 세로쓰기그리기 exactly, or the overflow check disagrees with what
             // is drawn.
-            var 한열에 = Math.Max(1, (int)((문자.높이 - 문자.글자크기 * PT_TO_MM + 0.001) / Math.Max(0.01, 한글)) + 1);
+            var 한열에 = Math.Max(1, (int)((문자.높이 - 문자.글자크기 * PT_TO_MM + 0.001) / Math.Max(0.01, 글간격)) + 1);
             // The 0.01mm tolerance keeps rounding noise from flagging text that fits exactly.
             return 세로열수(찍을글, 한열에) * 한칸 > 문자.너비 + 0.01;
         }
@@ -370,8 +369,8 @@ public static class SheetRenderer
         var 한칸 = 글자크기mm * 1.35;   // 열 폭(줄 간격 포함)
         var 너비 = Math.Max(0.1, 문자.너비);
         var 높이 = Math.Max(0.1, 문자.높이);
-        var 한글 = 글자크기mm * 1.15;   // 세로 글자 간격
-        var 한열에 = Math.Max(1, (int)((높이 - 글자크기mm + 0.001) / Math.Max(0.01, 한글)) + 1);   // 그리기 고리가 한 열에 넣는 글자 수
+        var 글간격 = 글자크기mm * 1.15;   // 세로 글자 간격
+        var 한열에 = Math.Max(1, (int)((높이 - 글자크기mm + 0.001) / Math.Max(0.01, 글간격)) + 1);   // 그리기 고리가 한 열에 넣는 글자 수
         // The drawn width is capped at the box width, so extra columns never push the 왼쪽 or 가운데
         // anchor outside the box.
         var 그린너비 = Math.Min(너비, 세로열수(찍을글, 한열에) * 한칸);
@@ -382,9 +381,8 @@ public static class SheetRenderer
             _ => 문자.위치X + 너비          // 오른쪽(기본): 열이 오른쪽에 붙는다
         };
         var x = 줄머리x - 한칸;         // 첫 열
-        var 한글높이 = 글자크기mm * 1.15;   // 글자 사이 간격
-        var 줄수 = Math.Max(1, Math.Min(한열에, 찍을글.Replace("\r", "").Split('\n').Max(줄 => 줄.Length)));   // 가장 긴 열의 글자 수
-        var 그린높이 = Math.Min(문자.높이, 줄수 * 한글높이);
+        var 열글자수 = Math.Max(1, Math.Min(한열에, 찍을글.Replace("\r", "").Split('\n').Max(줄 => 줄.Length)));   // 가장 긴 열의 글자 수
+        var 그린높이 = Math.Min(문자.높이, 열글자수 * 글간격);
         var 시작y = 문자.세로정렬 switch
         {
             "가운데" => 문자.위치Y + (문자.높이 - 그린높이) / 2,
@@ -412,7 +410,7 @@ public static class SheetRenderer
             // 글자를 칸 안에서 가로로 가운데 맞추고, 세로는 윗줄 기준.
             그리기.DrawText(글그림, new Point(x + (한칸 - 글그림.Width) / 2,
                 y - 글머리보정(서체, 글자크기mm, 글그림.Baseline)));
-            y += 한글높이;
+            y += 글간격;
         }
     }
 
@@ -713,7 +711,7 @@ public static class SheetRenderer
         var 번호글 = SerialService.번호만들기(개체, 순번);
         var 서체 = new Typeface(new FontFamily(개체.글꼴),
             FontStyles.Normal, 개체.굵게 ? FontWeights.Bold : FontWeights.Normal, FontStretches.Normal);
-        var 근 = new FormattedText(번호글, System.Globalization.CultureInfo.CurrentUICulture,
+        var 그림글 = new FormattedText(번호글, System.Globalization.CultureInfo.CurrentUICulture,
             FlowDirection.LeftToRight, 서체,
             개체.글자크기 * PT_TO_MM, 색브러시(개체.색, 100), 1.0)
         {
@@ -726,7 +724,7 @@ public static class SheetRenderer
                 _ => TextAlignment.Left
             }
         };
-        그리기.DrawText(근, new Point(개체.위치X, 개체.위치Y - 글머리보정(서체, 개체.글자크기 * PT_TO_MM, 근.Baseline)));
+        그리기.DrawText(그림글, new Point(개체.위치X, 개체.위치Y - 글머리보정(서체, 개체.글자크기 * PT_TO_MM, 그림글.Baseline)));
     }
 
     private static void 우편번호그리기(DrawingContext 그리기, PostalObject 개체)
@@ -789,7 +787,7 @@ public static class SheetRenderer
         var 칸너비 = (영역.Width - 틈 * (자리 - 1)) / 자리;
         var 펜 = 개체.테두리표시 ? new Pen(색브러시(개체.테두리색, 100), 0.25) : null;
         펜?.Freeze();
-        var 글칸 = 색브러시(개체.바코드색, 100);
+        var 글색 = 색브러시(개체.바코드색, 100);
         // In boxed mode the digit size follows the box height (62%), not 글자크기.
         var 글크기 = 영역.Height * 0.62;
         var 서체 = new Typeface(개체.글꼴);
@@ -802,7 +800,7 @@ public static class SheetRenderer
             {
                 var 낱글 = new FormattedText(숫자[i].ToString(),
                     System.Globalization.CultureInfo.CurrentUICulture,
-                    FlowDirection.LeftToRight, 서체, 글크기, 글칸, 1.0)
+                    FlowDirection.LeftToRight, 서체, 글크기, 글색, 1.0)
                 { MaxTextWidth = Math.Max(0.1, 칸너비), TextAlignment = TextAlignment.Center };
                 그리기.DrawText(낱글, new Point(x, 영역.Y + (영역.Height - 낱글.Height) / 2));
             }

@@ -93,15 +93,13 @@ public static class 보정시트
         double 원점Y = 첫칸.Y;
         // Each half of the ruler stops 2 mm short of the page edge and is never longer than 15 mm.
         // With the origin at X=7, the left half is 5 mm long.
-        double 좌안 = Math.Min(자길이, Math.Max(0, 원점X - 2));
-        double 우안 = Math.Min(자길이, Math.Max(0, 규격.용지.너비 - 원점X - 2));
-        double 상안 = Math.Min(자길이, Math.Max(0, 원점Y - 2));
-        double 하안 = Math.Min(자길이, Math.Max(0, 규격.용지.높이 - 원점Y - 2));
-        그리개.DrawLine(_자선, new Point(원점X - 좌안, 원점Y), new Point(원점X + 우안, 원점Y));
-        그리개.DrawLine(_자선, new Point(원점X, 원점Y - 상안), new Point(원점X, 원점Y + 하안));
-        // The tick loop runs to ±15 to match 자길이. If that constant changes, these bounds must
-        // change with it.
-        for (int 눈금 = -15; 눈금 <= 15; 눈금++)
+        double 좌반 = Math.Min(자길이, Math.Max(0, 원점X - 2));
+        double 우반 = Math.Min(자길이, Math.Max(0, 규격.용지.너비 - 원점X - 2));
+        double 상반 = Math.Min(자길이, Math.Max(0, 원점Y - 2));
+        double 하반 = Math.Min(자길이, Math.Max(0, 규격.용지.높이 - 원점Y - 2));
+        그리개.DrawLine(_자선, new Point(원점X - 좌반, 원점Y), new Point(원점X + 우반, 원점Y));
+        그리개.DrawLine(_자선, new Point(원점X, 원점Y - 상반), new Point(원점X, 원점Y + 하반));
+        for (int 눈금 = -(int)자길이; 눈금 <= 자길이; 눈금++)
         {
             // The axis lines already mark the origin, so the zero tick is skipped.
             if (눈금 == 0)
@@ -116,7 +114,7 @@ public static class 보정시트
             Pen 선 = 굵은 ? _굵은눈금 : _자선;
             // A tick is drawn only inside the clipped half-length, so a short ruler loses its
             // outer ticks instead of running off the page.
-            if (눈금 >= -좌안 && 눈금 <= 우안)
+            if (눈금 >= -좌반 && 눈금 <= 우반)
             {
                 그리개.DrawLine(선, new Point(원점X + 눈금, 원점Y), new Point(원점X + 눈금, 원점Y + 길이));
                 if (굵은)
@@ -126,13 +124,13 @@ public static class 보정시트
                 }
             }
 
-            if (눈금 >= -상안 && 눈금 <= 하안)
+            if (눈금 >= -상반 && 눈금 <= 하반)
             {
                 그리개.DrawLine(선, new Point(원점X, 원점Y + 눈금), new Point(원점X + 길이, 원점Y + 눈금));
                 // When the vertical ruler reaches 10 mm, only ±10 and ±15 are numbered on it,
                 // because ±5 would sit too close to the horizontal ruler's numbers near the
                 // origin.
-                if (굵은 && (Math.Abs(눈금) >= 10 || Math.Max(상안, 하안) < 10))
+                if (굵은 && (Math.Abs(눈금) >= 10 || Math.Max(상반, 하반) < 10))
                 {
                     FormattedText 숫자글 = 글만들기(눈금.ToString(), 2.6, Brushes.Black);
                     그리개.DrawText(숫자글, new Point(원점X + 길이 + 0.4, 원점Y + 눈금 - 숫자글.Height / 2));

@@ -13,7 +13,7 @@ public static class 페이지범위
     /// </summary>
     public static List<int> 풀기(string 적은것, int 총장수)
     {
-        SortedSet<int> 골라 = new();
+        SortedSet<int> 고른쪽들 = new();
         if (총장수 <= 0) return new List<int>();
 
         foreach (string 조각 in 적은것.Split(new[] { ',', '，', ';' }, StringSplitOptions.RemoveEmptyEntries))
@@ -25,7 +25,7 @@ public static class 페이지범위
             // instead of meaning the whole document.
             if (줄표 < 0 || (줄표 == 0 && 풀.Length == 1))
             {
-                if (int.TryParse(풀, out int 홀로) && 홀로 >= 1 && 홀로 <= 총장수) 골라.Add(홀로);
+                if (int.TryParse(풀, out int 홀로) && 홀로 >= 1 && 홀로 <= 총장수) 고른쪽들.Add(홀로);
             }
             else
             {
@@ -47,11 +47,11 @@ public static class 페이지범위
                 if (시작 > 끝) (시작, 끝) = (끝, 시작);
                 시작 = Math.Max(1, 시작);
                 끝 = Math.Min(총장수, 끝);
-                for (int 쪽수 = 시작; 쪽수 <= 끝; 쪽수++) 골라.Add(쪽수);
+                for (int 쪽 = 시작; 쪽 <= 끝; 쪽++) 고른쪽들.Add(쪽);
             }
         }
         // The sorted set yields ascending order with duplicates removed, e.g. "3, 1-3" gives [1,
         // 2, 3].
-        return 골라.ToList();
+        return 고른쪽들.ToList();
     }
 }
