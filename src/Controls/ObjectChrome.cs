@@ -272,9 +272,9 @@ public class ObjectChrome : Canvas
             {
                 // 끌기 최소 거리를 넘어야 시작을 알립니다.
                 var 이동 = Mouse.GetPosition(null) - _칸선택시작화면;
-                var 뺌화면X = Math.Abs(이동.X) >= SystemParameters.MinimumHorizontalDragDistance;
-                var 뺌화면Y = Math.Abs(이동.Y) >= SystemParameters.MinimumVerticalDragDistance;
-                if (!뺌화면X && !뺌화면Y) { return; }
+                var 넘음X = Math.Abs(이동.X) >= SystemParameters.MinimumHorizontalDragDistance;
+                var 넘음Y = Math.Abs(이동.Y) >= SystemParameters.MinimumVerticalDragDistance;
+                if (!넘음X && !넘음Y) { return; }
                 _칸선택알림함 = true; 본체드래그?.Invoke(this, _칸선택시작점, 드래그단계.시작);
             }
             본체드래그?.Invoke(this, 점, 드래그단계.진행); return;
@@ -285,10 +285,10 @@ public class ObjectChrome : Canvas
         var p = 마우스위치();
         // The position comes from the start position plus the total mouse offset, not by adding
         // each delta, so rounding from snapping never builds up across moves.
-        var 옮긴 = _시작X + (p.X - _드래그시작마우스.X);
-        var 옮긴y = _시작Y + (p.Y - _드래그시작마우스.Y);
-        개체.위치X = 스냅(옮긴);
-        개체.위치Y = 스냅(옮긴y);
+        var 옮긴X = _시작X + (p.X - _드래그시작마우스.X);
+        var 옮긴Y = _시작Y + (p.Y - _드래그시작마우스.Y);
+        개체.위치X = 스냅(옮긴X);
+        개체.위치Y = 스냅(옮긴Y);
         배치반영();
 
         // 직전 자리에서 움직인 만큼 함께이동으로 알립니다.
@@ -314,12 +314,12 @@ public class ObjectChrome : Canvas
         if (방향 == "ROT") { 회전드래그(e); return; }
         // 마우스 이동량을 개체 회전만큼 되돌려 개체 축으로 바꿉니다.
         var p = 마우스위치();
-        var 곱X = p.X - _드래그시작마우스.X; var 곱Y = p.Y - _드래그시작마우스.Y;
+        var 이동X = p.X - _드래그시작마우스.X; var 이동Y = p.Y - _드래그시작마우스.Y;
         // Turns the mouse offset back by the object's rotation so L runs along the object's width
         // and U along its height; at 90° a purely downward drag of 5 becomes L = 5, U = 0.
         var α = -개체.회전각 * Math.PI / 180;
         var c = Math.Cos(α); var s = Math.Sin(α);
-        var L = 곱X * c - 곱Y * s; var U = 곱X * s + 곱Y * c;
+        var L = 이동X * c - 이동Y * s; var U = 이동X * s + 이동Y * c;
         var 새X = _시작X; var 새Y = _시작Y; var 새너비 = _시작너비; var 새높이 = _시작높이;
         if (방향.Contains('W')) { 새너비 = _시작너비 - L; 새X = _시작X + L; }
         if (방향.Contains('E')) { 새너비 = _시작너비 + L; }
@@ -339,7 +339,7 @@ public class ObjectChrome : Canvas
         }
 
         // 원 글자의 반지름과 바코드의 글자 크기를 크기 변화에 맞춰 함께 줄이고 늘립니다.
-        var 전소 = Math.Min(개체.너비, 개체.높이);
+        var 전짧은변 = Math.Min(개체.너비, 개체.높이);
         var 전너비 = 개체.너비; var 전높이 = 개체.높이;
         개체.위치X = 맞춤(새X);
         개체.위치Y = 맞춤(새Y);
@@ -348,9 +348,9 @@ public class ObjectChrome : Canvas
         // 선의 0인 변(가로선의 높이, 세로선의 너비)은 제자리에 0으로 둡니다 — 최소 크기를 주면 선이 기웁니다.
         if (개체 is LineObject && _시작너비 == 0) (개체.위치X, 개체.너비) = (_시작X, 0);
         if (개체 is LineObject && _시작높이 == 0) (개체.위치Y, 개체.높이) = (_시작Y, 0);
-        if (개체 is CircleTextObject 원 && 전소 > 0.01)
+        if (개체 is CircleTextObject 원 && 전짧은변 > 0.01)
         {
-            var 비 = Math.Min(개체.너비, 개체.높이) / 전소;
+            var 비 = Math.Min(개체.너비, 개체.높이) / 전짧은변;
             // The radius never goes below 0.5, even after repeated shrinking.
             원.반지름 = Math.Max(0.5, 원.반지름 * 비);
         }

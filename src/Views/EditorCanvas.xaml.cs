@@ -24,7 +24,7 @@ public partial class EditorCanvas
     private const double 최대배율 = 12.0;
     /// <summary>자동 맞춤이 올릴 수 있는 배율 상한.</summary>
     private const double 맞춤최대배율 = 3.0;
-    private const double 여백비율 = 0.86;   // 맞춤보기에서 칸이 차지하는 스테이지 비율
+    private const double 차지비율 = 0.86;   // 맞춤보기에서 칸이 차지하는 스테이지 비율
 
     private double _배율 = 1.0;
     private PaperSpec? _규격;
@@ -239,12 +239,12 @@ public partial class EditorCanvas
 
     private void 표칸모드갱신()
     {
-        var 선택표 = _선택목록.Count == 1 ? _선택목록[0] : null;
+        var 단독선택 = _선택목록.Count == 1 ? _선택목록[0] : null;
         foreach (var c in _크롬목록)
-            c.본체드래그잠금 = _클릭선택 && ReferenceEquals(c, 선택표) && c.개체 is TableObject;
+            c.본체드래그잠금 = _클릭선택 && ReferenceEquals(c, 단독선택) && c.개체 is TableObject;
         // Any selection other than a single table drops the cell range, so merge commands can't
         // act on a table that's no longer selected.
-        if (선택표?.개체 is not TableObject)
+        if (단독선택?.개체 is not TableObject)
             칸선택지우기();
     }
 
@@ -374,18 +374,18 @@ public partial class EditorCanvas
         _편집중칸 = 칸;
         칸선택지우기();   // 편집 중엔 칸 강조를 걷는다
 
-        var 편집내용0 = 편집내용읽기(개체);
-        if (편집내용0 is null) return;
+        var 처음내용 = 편집내용읽기(개체);
+        if (처음내용 is null) return;
         var (글꼴, 글자크기, 굵게, 기울임) = 편집서식읽기(개체);
         _편집중개체 = 개체;
 
         var 상자 = new TextBox
         {
-            Text = 편집내용0,
+            Text = 처음내용,
             AcceptsReturn = 개체 is TextObject,
             TextWrapping = TextWrapping.Wrap,
             FontFamily = new FontFamily(글꼴),
-            FontSize = 글자크기 * 1.3333333333333333 * _배율,
+            FontSize = 글자크기 * SheetRenderer.PT_TO_DIP * _배율,
             FontWeight = 굵게 ? FontWeights.Bold : FontWeights.Normal,
             FontStyle = 기울임 ? FontStyles.Italic : FontStyles.Normal,
             BorderBrush = new SolidColorBrush(Color.FromRgb(0x35, 0x56, 0xC9)),
@@ -398,7 +398,7 @@ public partial class EditorCanvas
         // Circle text gets a one-line box, 1.8 font heights tall, centered vertically by 편집기위치,
         // not the circle's full bounds.
         상자.Height = 개체 is CircleTextObject
-            ? 글자크기 * 1.3333333333333333 * _배율 * 1.8   // 원 지름에 여유
+            ? 글자크기 * SheetRenderer.PT_TO_DIP * _배율 * 1.8   // 원 지름에 여유
             : 편집크기.높이 * 화면배율;
         상자.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
         상자.VerticalAlignment = System.Windows.VerticalAlignment.Top;
@@ -512,7 +512,7 @@ public partial class EditorCanvas
         }
         else if (개체 is CircleTextObject)
         {
-            double 글자화면 = 글자크기 * 1.3333333333333333 * _배율 * 1.8;
+            double 글자화면 = 글자크기 * SheetRenderer.PT_TO_DIP * _배율 * 1.8;
             위쪽 += (개체.높이 * 화면배율 - 글자화면) / 2;
         }
         else if (개체 is TextObject 글)
@@ -522,7 +522,7 @@ public partial class EditorCanvas
                 글.굵게 ? FontWeights.Bold : FontWeights.Normal, FontStretches.Normal);
             // 25.4/72 converts points to mm. The computed leading is subtracted so the TextBox's
             // first line overlays the rendered text.
-            double 한줄빈칸mm = SheetRenderer.글머리보정(글꼴모양, 글.글자크기 * 25.4 / 72, 0.0);
+            double 한줄빈칸mm = SheetRenderer.글머리보정(글꼴모양, 글.글자크기 * SheetRenderer.PT_TO_MM, 0.0);
             위쪽 -= 한줄빈칸mm * 화면배율;   // 커밋된 그림(글머리를 뺀 박스)과 겹치도록
         }
         return new Thickness(왼쪽, 위쪽, 0, 0);
@@ -688,21 +688,20 @@ public partial class EditorCanvas
 
     // ---- 배율 (단일 배율값만 변경 — 내부 단위는 mm 그대로) ----
 
-    private double 화면배율 => _배율 * 3.7795275590551185;
+    private double 화면배율 => _배율 * SheetRenderer.MM_TO_DIP;
 
-    /// <summary>맞춤보기 — 칸이 스테이지의 여백비율 안에 들어오도록 배율을 정하되 맞춤최대배율을 넘지 않는다.</summary>
+    /// <summary>맞춤보기 — 칸이 스테이지의 차지비율 안에 들어오도록 배율을 정하되 맞춤최대배율을 넘지 않는다.</summary>
     public void 맞춤보기()
     {
         // Before layout the stage has no size, so fit is deferred to Loaded.
         if (_규격 is null || 스테이지.ActualWidth <= 0) return;
         double 너비 = 칸너비, 높이 = 칸높이;
         if (너비 <= 0 || 높이 <= 0) return;
-        double 가용너비 = 스테이지.ActualWidth * 여백비율;
-        double 가용높이 = 스테이지.ActualHeight * 여백비율;
-        // 3.7795275590551185 is 96/25.4, the number of device-independent pixels per millimetre.
+        double 가용너비 = 스테이지.ActualWidth * 차지비율;
+        double 가용높이 = 스테이지.ActualHeight * 차지비율;
         // Example: a 100 x 50 mm cell on an 860 x 430 px usable area gives min(860/378, 430/189) ≈
         // 2.28.
-        double 배율 = Math.Min(가용너비 / (너비 * 3.7795275590551185), 가용높이 / (높이 * 3.7795275590551185));
+        double 배율 = Math.Min(가용너비 / (너비 * SheetRenderer.MM_TO_DIP), 가용높이 / (높이 * SheetRenderer.MM_TO_DIP));
         // The fitted value is first capped at 맞춤최대배율, so a tiny label doesn't fill the stage at
         // 12x. It is then clamped into the manual zoom range.
         _배율 = Math.Clamp(Math.Min(배율, 맞춤최대배율), 최소배율, 최대배율);
@@ -730,13 +729,13 @@ public partial class EditorCanvas
         인라인편집끝내기();   // 편집기 크기·위치는 화면배율에 묶인다
 
         // 기준점을 고정한 채 확대/축소
-        double 비율X = (기준점.X - _원점X) / 화면배율;
-        double 비율Y = (기준점.Y - _원점Y) / 화면배율;
+        double 기준mmX = (기준점.X - _원점X) / 화면배율;
+        double 기준mmY = (기준점.Y - _원점Y) / 화면배율;
         _배율 = 새배율;
         // The origin is recomputed so the same mm point lands back on the reference pixel.
         // Cursor-anchored zoom relies on this.
-        _원점X = 기준점.X - 비율X * 화면배율;
-        _원점Y = 기준점.Y - 비율Y * 화면배율;
+        _원점X = 기준점.X - 기준mmX * 화면배율;
+        _원점Y = 기준점.Y - 기준mmY * 화면배율;
 
         다시그리기();
         배율변경됨?.Invoke(배율퍼센트);
@@ -974,35 +973,35 @@ public partial class EditorCanvas
         var 그림 = new DrawingVisual();
         using (var 그림도구 = 그림.RenderOpen())
         {
-            var 경계 = new Pen(new SolidColorBrush(Color.FromRgb(0xB8, 0xC1, 0xC7)), 1);
-            경계.Freeze();
+            var 눈금선 = new Pen(new SolidColorBrush(Color.FromRgb(0xB8, 0xC1, 0xC7)), 1);
+            눈금선.Freeze();
             var 숫자 = new SolidColorBrush(Color.FromRgb(0x6B, 0x74, 0x7C));
             숫자.Freeze();
 
             // 눈금 간격은 6px 이상이 되는 가장 작은 mm 단위, 숫자는 간격이 34px 미만이면 5칸마다.
-            double 큰 = new[] { 1, 5, 10, 50 }.First(m => m * 화면배율 >= 6);
-            double 보조간격 = 큰 * (큰 * 화면배율 < 34 ? 5 : 1);
+            double 눈금간격 = new[] { 1, 5, 10, 50 }.First(m => m * 화면배율 >= 6);
+            double 숫자간격 = 눈금간격 * (눈금간격 * 화면배율 < 34 ? 5 : 1);
 
             double 화면길이 = 가로 ? 스테이지.ActualWidth : 스테이지.ActualHeight;
             double 원점 = 가로 ? _원점X : _원점Y;
             // 칸이 화면 안쪽에서 시작하는 만큼 음수 mm까지 잡는다
-            double 처음 = Math.Floor((-원점 / 화면배율) / 큰) * 큰;
+            double 처음 = Math.Floor((-원점 / 화면배율) / 눈금간격) * 눈금간격;
             double 끝 = (화면길이 - 원점) / 화면배율;
 
-            for (double 단위 = 처음; 단위 <= 끝; 단위 += 큰)
+            for (double 위치mm = 처음; 위치mm <= 끝; 위치mm += 눈금간격)
             {
-                double 화면 = 원점 + 단위 * 화면배율;
+                double 화면 = 원점 + 위치mm * 화면배율;
                 // The modulo can be negative for negative mm, so the absolute value is tested; the
                 // tolerance absorbs floating-point accumulation.
-                bool 주눈금 = Math.Abs(단위 % 보조간격) < 1e-3;
-                double 긴 = 주눈금 ? 22 : 5;
+                bool 주눈금 = Math.Abs(위치mm % 숫자간격) < 1e-3;
+                double 눈금길이 = 주눈금 ? 22 : 5;
                 if (가로)
-                    그림도구.DrawLine(경계, new Point(화면, 22 - 긴), new Point(화면, 22));
+                    그림도구.DrawLine(눈금선, new Point(화면, 22 - 눈금길이), new Point(화면, 22));
                 else
-                    그림도구.DrawLine(경계, new Point(22 - 긴, 화면), new Point(22, 화면));
+                    그림도구.DrawLine(눈금선, new Point(22 - 눈금길이, 화면), new Point(22, 화면));
                 if (주눈금)
                 {
-                    var 글 = new FormattedText(((int)Math.Round(단위)).ToString(),
+                    var 글 = new FormattedText(((int)Math.Round(위치mm)).ToString(),
                         System.Globalization.CultureInfo.CurrentUICulture, FlowDirection.LeftToRight,
                         new Typeface("Segoe UI"), 8.5, 숫자, VisualTreeHelper.GetDpi(this).PixelsPerDip);
                     if (가로)
