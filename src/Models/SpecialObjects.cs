@@ -79,9 +79,7 @@ public class SerialObject : LabelObject
     public string 묶음ID { get; set; } = "";
     public string 적용범위 { get; set; } = "전체 라벨";
     public int 반복횟수 { get; set; } = 1;
-    /// <summary>
-    /// 최대값 defaults to 0. Nothing in this file reads it, so its meaning is set elsewhere.
-    /// </summary>
+    /// <summary>0이면 끝이 없고, 0보다 크면 번호가 이 값을 넘을 때 시작값으로 돌아간다.</summary>
     public long 최대값 { get; set; }
     public string 글꼴 { get; set; } = "맑은 고딕";
     public double 글자크기 { get; set; } = 10;

@@ -35,17 +35,17 @@ public class TextObject : LabelObject
     /// </summary>
     protected override void 종류별서식입히기(LabelObject 대상)
     {
-        if (대상 is TextObject g)
+        if (대상 is TextObject 문자)
         {
-            g.글꼴 = 글꼴;
-            g.글자크기 = 글자크기;
-            g.굵게 = 굵게;
-            g.기울임 = 기울임;
-            g.밑줄 = 밑줄;
-            g.글자색 = 글자색;
-            g.쓰기방향 = 쓰기방향;
-            g.정렬 = 정렬;
-            g.세로정렬 = 세로정렬;
+            문자.글꼴 = 글꼴;
+            문자.글자크기 = 글자크기;
+            문자.굵게 = 굵게;
+            문자.기울임 = 기울임;
+            문자.밑줄 = 밑줄;
+            문자.글자색 = 글자색;
+            문자.쓰기방향 = 쓰기방향;
+            문자.정렬 = 정렬;
+            문자.세로정렬 = 세로정렬;
         }
     }
 
@@ -60,7 +60,7 @@ public class TextObject : LabelObject
     /// <summary>세로 정렬</summary>
     public string 세로정렬 { get; set; } = "위";
 
-    public static bool 세로쓰기인가(string?쓰기방향)
+    public static bool 세로쓰기인가(string? 쓰기방향)
     {
         // Both "세로" and "세로쓰기" count as vertical, so either value may appear in stored data.
         return 쓰기방향 == "세로" || 쓰기방향 == "세로쓰기";

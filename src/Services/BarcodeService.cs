@@ -49,7 +49,7 @@ public static class BarcodeService
     private static 바코드결과 일차원(string 종류, string 값, int 여백)
     {
         if (값.Length == 0) return 실패("값이 비어 있습니다.");
-        var (글쓴이, 문제) = 종류 switch
+        var (막대만들기, 문제) = 종류 switch
         {
             "CODE128" => ((Func<string, bool[]>)new Code128Writer().encode, 아스키문제(종류, 값)),
             "CODE39" => (new Code39Writer().encode, 아스키문제(종류, 값)),
@@ -59,7 +59,7 @@ public static class BarcodeService
         };
         if (문제 != null) return 실패(문제);
         bool[] 막대;
-        try { 막대 = 글쓴이!(값); }
+        try { 막대 = 막대만들기!(값); }
         catch (ArgumentException) { return 실패($"{이름(종류)}로 만들 수 없는 값입니다."); }
 
         var 모듈 = new bool[막대.Length + 2 * 여백, 1];

@@ -27,8 +27,8 @@ public static class 버전비교
         // The build mark is cut before the dash tail, so in "1.2-beta+abc" the tail is "beta".
         if (플러스앞 >= 0) 남은것 = 남은것[..플러스앞];
 
-        int 표식앞 = 남은것.IndexOf('-');
-        if (표식앞 >= 0) { 꼬리 = 남은것[(표식앞 + 1)..]; 남은것 = 남은것[..표식앞]; }
+        int 꼬리앞 = 남은것.IndexOf('-');
+        if (꼬리앞 >= 0) { 꼬리 = 남은것[(꼬리앞 + 1)..]; 남은것 = 남은것[..꼬리앞]; }
 
         string[] 토막 = 남은것.Split('.');
         // Split never returns an empty array, so the length check only rejects more than four

@@ -128,9 +128,9 @@ public sealed class 설치파일받기
     private static async Task<string> 해시계산(string 경로, CancellationToken 취소)
     {
         await using Stream 파일 = File.OpenRead(경로);
-        byte[] 묶음 = await SHA256.HashDataAsync(파일, 취소);
+        byte[] 해시값 = await SHA256.HashDataAsync(파일, 취소);
         // Lowercase hex; the comparison with the server value ignores case.
-        return Convert.ToHexStringLower(묶음);
+        return Convert.ToHexStringLower(해시값);
     }
 
     private static string 안전한이름(string 버전) =>

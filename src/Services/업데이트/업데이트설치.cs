@@ -60,21 +60,21 @@ public static class 업데이트설치
         try
         {
             if (!File.Exists(기록경로)) return null;
-            var 전체 = JsonSerializer.Deserialize<시도기록>(File.ReadAllText(기록경로));
+            var 기록 = JsonSerializer.Deserialize<시도기록>(File.ReadAllText(기록경로));
             // The record is deleted before it is judged, so the notice appears at most once per
             // attempt.
             File.Delete(기록경로);
-            if (전체 == null) return null;
+            if (기록 == null) return null;
             // A current version equal to or newer than the target, or an unreadable label, counts
             // as finished.
-            if (!버전비교.새것인가(현재버전, 전체.목표버전))
+            if (!버전비교.새것인가(현재버전, 기록.목표버전))
             {
                 정리();
-                Logger.Instance.Info($"업데이트 완료: {전체.목표버전}");
+                Logger.Instance.Info($"업데이트 완료: {기록.목표버전}");
                 return null;
             }
-            Logger.Instance.Warning($"업데이트가 끝나지 않았습니다: 목표 {전체.목표버전}, 지금 {현재버전}");
-            return $"지난번 업데이트(v{전체.목표버전})가 끝나지 않았습니다.\n\n" +
+            Logger.Instance.Warning($"업데이트가 끝나지 않았습니다: 목표 {기록.목표버전}, 지금 {현재버전}");
+            return $"지난번 업데이트(v{기록.목표버전})가 끝나지 않았습니다.\n\n" +
                    $"지금은 v{현재버전}을 쓰고 있습니다. 설치 중 취소했거나 권한 확인 창에서 허용하지 않았다면 이렇게 됩니다.\n" +
                    "다시 하시려면 [프로그램 정보]에서 [업데이트 확인]을 눌러 주세요.";
         }
