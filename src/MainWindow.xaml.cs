@@ -25,7 +25,7 @@ namespace DorvoVex;
 /// </summary>
 public partial class MainWindow : Window
 {
-    private const string 이름 = "라벨";
+    private const string 프로그램이름 = "라벨";
 
     /// <summary>업데이트 확인과 설치 파일 받기가 함께 쓰는 통신.</summary>
     private static readonly HttpClient 통신 = new();
@@ -128,7 +128,7 @@ public partial class MainWindow : Window
     }
 
     private void 제목갱신() =>
-        Title = $"{(_수정됨 ? "* " : "")}{(_파일경로 is null ? _프로젝트.프로젝트명 : Path.GetFileName(_파일경로))} - {이름}";
+        Title = $"{(_수정됨 ? "* " : "")}{(_파일경로 is null ? _프로젝트.프로젝트명 : Path.GetFileName(_파일경로))} - {프로그램이름}";
 
     private void 상태갱신() =>
         상태글.Text = $"배율 {캔버스.배율퍼센트:0}%    선택 {캔버스.선택개체목록.Count}개    시트 {현재시트.시트명} · {_셀번호}번 칸"
@@ -314,7 +314,7 @@ public partial class MainWindow : Window
     private bool 저장확인()
     {
         if (!_수정됨) return true;
-        var 답 = MessageBox.Show(this, "바뀐 내용을 저장할까요?", 이름, MessageBoxButton.YesNoCancel, MessageBoxImage.Question);
+        var 답 = MessageBox.Show(this, "바뀐 내용을 저장할까요?", 프로그램이름, MessageBoxButton.YesNoCancel, MessageBoxImage.Question);
         return 답 == MessageBoxResult.No || (답 == MessageBoxResult.Yes && 저장(false));
     }
 
@@ -338,7 +338,7 @@ public partial class MainWindow : Window
                 알림("지금 쓰는 버전이 최신입니다.");
                 return;
             }
-            if (MessageBox.Show(this, $"새 버전 v{정보.버전}이 있습니다. 받아서 설치할까요?", 이름,
+            if (MessageBox.Show(this, $"새 버전 v{정보.버전}이 있습니다. 받아서 설치할까요?", 프로그램이름,
                     MessageBoxButton.YesNo, MessageBoxImage.Question) != MessageBoxResult.Yes) return;
             var 진행 = new Progress<(long 받음, long 전체)>(진행값 =>
                 상태글.Text = $"업데이트 받는 중… {진행값.받음 * 100 / Math.Max(1, 진행값.전체)}%");
@@ -362,7 +362,7 @@ public partial class MainWindow : Window
         }
     }
 
-    private void 알림(string 글) => MessageBox.Show(this, 글, 이름, MessageBoxButton.OK, MessageBoxImage.Information);
+    private void 알림(string 글) => MessageBox.Show(this, 글, 프로그램이름, MessageBoxButton.OK, MessageBoxImage.Information);
 
     // ---- 개체 넣기 · 복사 ----
 
